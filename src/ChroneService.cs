@@ -41,6 +41,7 @@ namespace ChroneService
 
 
             LoggerTxt.WriteLog( -1, "OnStart");
+            ConnecitonDBSerialze.LoadDbConnection();
             reading = new Reading();
             // The reading loop gets its own dedicated thread so OnStop can abort it directly.
             readingThread = new System.Threading.Thread(reading.Start);

@@ -21,7 +21,7 @@ namespace ChroneService
         private bool[] Status;
         private ushort[] Lastinputs;
         private object initLocker;
-        private float[] groups;
+        private double?[] groups;
         private ConnectionModbus modbus;
         private ConnectionModbus modbusMaster;
         public Reading()
@@ -359,7 +359,7 @@ namespace ChroneService
                 // Each device gets its own block of 2600 registers, starting at 1. Example: device
                 // number 2 starts at 5201.
                 int address = (pythonNumber * 2600) + 1;
-                this.tcpSlave.WriteData(pythonDataRead.Data, Lastinputs, new Groups(groups), address);
+                this.tcpSlave.WriteData(pythonDataRead.Data, Lastinputs, new BO_Chrone.Groups(groups), address);
                 Thread.Sleep(1000);
             }
             catch (Exception e)

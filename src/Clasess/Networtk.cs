@@ -23,6 +23,10 @@ namespace ChroneService.Clasess
             {
                 // Discard PingExceptions and return false;
             }
+            catch (System.Net.Sockets.SocketException)
+            {
+                // Mono throws this, not a PingException, for a name that does not resolve.
+            }
             finally
             {
                 pinger?.Dispose();
