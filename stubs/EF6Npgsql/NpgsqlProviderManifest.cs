@@ -1,4 +1,5 @@
-// Store types of the Entity Framework provider stand-in: those that DB.ssdl uses.
+// Part of the stand-in for the Entity Framework 6 provider for PostgreSQL: the store types that
+// DB.ssdl uses.
 using System;
 using System.Data.Entity.Core.Common;
 using System.Data.Entity.Core.Metadata.Edm;

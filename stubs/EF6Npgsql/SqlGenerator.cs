@@ -1,5 +1,6 @@
-// PostgreSQL text of the command trees that the service's queries and inserts produce; every
-// relational node becomes a sub-select named after its binding variable, every constant a parameter.
+// Part of the stand-in for the Entity Framework 6 provider for PostgreSQL: the PostgreSQL text of
+// the command trees that the service's queries and inserts produce; every relational node becomes a
+// sub-select named after its binding variable, every constant a parameter.
 using System;
 using System.Collections.Generic;
 using System.Data;
