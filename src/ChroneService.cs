@@ -64,9 +64,9 @@ namespace ChroneService
 
         protected override void OnContinue()
         {
-            // Resuming repeats the full start, including the ten second wait and a second watchdog
-            // loop beside the first.
-            OnStart(null);
+            // Pausing stops nothing, so resuming starts only what is not running yet.
+            if (reading == null)
+                OnStart(null);
         }
 
 
@@ -83,7 +83,7 @@ namespace ChroneService
                    #region BDConnect
                    try
                    {
-                       ServiceController service = new ServiceController("postgresql-x64-13");
+                       using (ServiceController service = new ServiceController("postgresql-x64-13"))
                        if (service.Status != ServiceControllerStatus.Running)
                        {
                            service.Start();

@@ -59,7 +59,14 @@ namespace ChroneService
             // While this flag is set, BackgroundStatus skips its own GetStatus, so the two do not
             // use the same connection at once.
             python.StatusInspection = true;
-            python.Reconnect();
+            try
+            {
+                python.Reconnect();
+            }
+            catch (Exception e)
+            {
+                LoggerTxt.WriteLog(-1, "Ошибка переподключения - " + e.ToString());
+            }
             bool[] Statuses = new bool[4];
             Settings settings = new Settings();
             using (Entities data = new Entities(ConnectingString.GetConnectionString()))
@@ -719,9 +726,10 @@ namespace ChroneService
             int number = 0;
             foreach (var item in pythonControls)
             {
+                int itemNumber = number++;
                 tasks.Add(Task.Run(() =>
                 {
-                    return this.PythonTask(item.Python, number++, item.IdElement, end_time);
+                    return this.PythonTask(item.Python, itemNumber, item.IdElement, end_time);
                 }));
             }
             await Task.WhenAll(tasks);
@@ -736,7 +744,14 @@ namespace ChroneService
                 var connectPython = db.ConnectionPython.AsEnumerable().Where(p => p.Id == elem.Setting).FirstOrDefault();
                 // Without a configured port, 1024 is used.
                 var python = connectPython.port != null ? new ChroneControl(connectPython.url, (int)connectPython.port) : new ChroneControl(connectPython.url, 1024);
-                python.Connect();
+                try
+                {
+                    python.Connect();
+                }
+                catch (Exception e)
+                {
+                    LoggerTxt.WriteLog("Ошибка подключения - " + e.Message, elem.Name);
+                }
                 return python;
 
             }

@@ -31,8 +31,8 @@ namespace ChroneService.Classes
             try
             {
                 // pg_dump reads the password from PGPASSWORD, so it stays off the command line;
-                // Add throws if the variable already exists, and that is swallowed.
-                startInfo.EnvironmentVariables.Add(PGPASSWORD, password);
+                // the given password replaces one the process already has.
+                startInfo.EnvironmentVariables[PGPASSWORD] = password;
 
             }
             catch (Exception) { }
@@ -59,7 +59,7 @@ namespace ChroneService.Classes
 
             try
             {
-                startInfo.EnvironmentVariables.Add(PGPASSWORD, password);
+                startInfo.EnvironmentVariables[PGPASSWORD] = password;
 
             }
             catch (Exception) { }

@@ -64,9 +64,9 @@ namespace ChroneService.Type
             NQNNegC = Math.Round(andata[2].an_neg.NQN, 2).ToString();
             // Status is read from settings bytes 116 and 117.
             var status = new MainStatus(new byte[] { item.settings[116], item.settings[117] });
-            // True only when autosearch is off and both the data-corrupt and data-ready flags are
+            // True only when autosearch is off, the data-corrupt flag is clear and data-ready is
             // set.
-            StatusReg = !status.Autosearch && status.DataCorrupt && status.DataReady;
+            StatusReg = !status.Autosearch && !status.DataCorrupt && status.DataReady;
         }
 
     }

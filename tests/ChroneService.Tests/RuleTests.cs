@@ -52,6 +52,7 @@ namespace ChroneService.Tests
             Assert.Equal("187.5", sample.QmNegB);
             Assert.Equal("0", sample.QmPosC);
             Assert.Equal("1000", sample.QmNegC);
+            Assert.True(sample.StatusReg);
         }
 
         [Fact]
