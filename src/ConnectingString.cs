@@ -22,20 +22,20 @@ namespace ChroneService
         /// Builds a SQL Server style string, unlike the Npgsql strings built below; values are
         /// concatenated unescaped, so a ';' inside one changes the keys.
         /// </summary>
-        public static SqlConnection GetDBConnection(string DataSource, string InitialCatalog, string Login, string Passwork)
+        public static SqlConnection GetDBConnection(string DataSource, string InitialCatalog, string Login, string Password)
         {
 
             return new SqlConnection(
                     "Data Source=" + DataSource + ";Initial Catalog="
                     + InitialCatalog + ";Persist Security Info=True;User ID="
-                    + Login + ";Password=" + Passwork + ";Pooling=true");
+                    + Login + ";Password=" + Password + ";Pooling=true");
         }
 
         /// <summary>
         /// Returns true only if a context built from these values can load the ConnectionPython
         /// table; any exception gives false.
         /// </summary>
-        public static bool CheckConnaction(string ipAdr, string dBName, string loginDB, string passDB)
+        public static bool CheckConnection(string ipAdr, string dBName, string loginDB, string passDB)
         {
             EntityConnectionStringBuilder sqlBuilder = new EntityConnectionStringBuilder();
             // Names the embedded model resources the Entity Framework context needs to map

@@ -16,7 +16,7 @@ namespace ChroneService
         static string path = appData + "\\1807-34\\Logger.txt";
         static string direct = appData + "\\1807-34";
 
-        public static void WriteLog(int numberTread, string str)
+        public static void WriteLog(int numberThread, string str)
         {
             lock (locker)
             {
@@ -30,7 +30,7 @@ namespace ChroneService
                 using (StreamWriter sw = new StreamWriter(path, true, System.Text.Encoding.Default))
                 {
                     // The thread number comes first; -1 is passed for service-level entries.
-                    sw.WriteLine(string.Format("Поток {0} | ", numberTread ) + DateTime.Now.ToString() + "    " + str);
+                    sw.WriteLine(string.Format("Поток {0} | ", numberThread ) + DateTime.Now.ToString() + "    " + str);
                 }
             }
         }

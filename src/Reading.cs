@@ -506,9 +506,9 @@ namespace ChroneService
                 SeverityLevels severity = db.SeverityLevels.Where(prop => prop.Id == severityId).FirstOrDefault();
                 ModeLevel level = db.ModeLevel.Where(prop => prop.Id == severity.ModeLevel).FirstOrDefault();
                 // A missing level value counts as 0.
-                double modeLvel = level.Value == null ? 0 : (double)level.Value;
-                LoggerTxt.WriteLog("ModeLevel = " + modeLvel, name);
-                return modeLvel;
+                double modeLevel = level.Value == null ? 0 : (double)level.Value;
+                LoggerTxt.WriteLog("ModeLevel = " + modeLevel, name);
+                return modeLevel;
             }
         }
 
@@ -609,29 +609,29 @@ namespace ChroneService
             {
                 using (Entities db = new Entities(ConnectingString.GetConnectionString()))
                 {
-                    ConnectionPython connectoPython = db.ConnectionPython.AsEnumerable().Where(p => p.Id == elem.Setting).FirstOrDefault();
+                    ConnectionPython connectionPython = db.ConnectionPython.AsEnumerable().Where(p => p.Id == elem.Setting).FirstOrDefault();
                     // With no matching connection row an empty one is used, so the defaults apply:
                     // TimeOutSleep 300000, TimeOutStep 60000, CounterCycle 4.
-                    if (connectoPython == null)
+                    if (connectionPython == null)
                     {
-                        connectoPython = new ConnectionPython();
+                        connectionPython = new ConnectionPython();
                     }
-                    var factorUnit = db.Units.AsEnumerable().Where(prop => prop.Id == connectoPython.IntervalUnit).Select(prop => prop.Facrot).FirstOrDefault();
-                    if (connectoPython.Interval != null && factorUnit != null)
+                    var factorUnit = db.Units.AsEnumerable().Where(prop => prop.Id == connectionPython.IntervalUnit).Select(prop => prop.Facrot).FirstOrDefault();
+                    if (connectionPython.Interval != null && factorUnit != null)
                     {
                         // Interval is in the units of the referenced Units row, and Facrot
                         // converts it to seconds. Example: Interval 10 with factor 60 gives 600000
                         // ms.
-                        settings.TimeOutSleep = (int)Math.Round((double)connectoPython.Interval * (int)factorUnit * 1000, 0);
+                        settings.TimeOutSleep = (int)Math.Round((double)connectionPython.Interval * (int)factorUnit * 1000, 0);
                     }
                     else
                     {
                         settings.TimeOutSleep = 5 * 60 * 1000;
                     }
-                    settings.Connector = connectoPython;
+                    settings.Connector = connectionPython;
                     // A step of minutthreadmeasurment minutes converted to ms, or 60000 when
                     // unset.
-                    settings.TimeOutStep = connectoPython.minutthreadmeasurment == null ? 60000 : (int)(connectoPython.minutthreadmeasurment * 60 * 1000);
+                    settings.TimeOutStep = connectionPython.minutthreadmeasurment == null ? 60000 : (int)(connectionPython.minutthreadmeasurment * 60 * 1000);
                     // Number of poll attempts in one round, from the measuring interval and the
                     // step length. Example: TimeOutSleep 300000 and TimeOutStep 60000 give
                     // round(5) - 1 = 4 attempts.

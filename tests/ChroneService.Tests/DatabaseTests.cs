@@ -7,10 +7,10 @@ namespace ChroneService.Tests
     public class DatabaseTests
     {
         [Fact]
-        public void CheckConnactionIsTrueOnlyForTheModelDatabase()
+        public void CheckConnectionIsTrueOnlyForTheModelDatabase()
         {
-            Assert.True(ConnectingString.CheckConnaction("127.0.0.1", "1807-34", "postgres", ""));
-            Assert.False(ConnectingString.CheckConnaction("127.0.0.1", "no-such-database", "postgres", ""));
+            Assert.True(ConnectingString.CheckConnection("127.0.0.1", "1807-34", "postgres", ""));
+            Assert.False(ConnectingString.CheckConnection("127.0.0.1", "no-such-database", "postgres", ""));
         }
 
         [Fact]
