@@ -86,7 +86,7 @@ namespace ChroneService
             {
                 using (Entities base1 = new Entities(ConnectingString.GetConnectionString()))
                 {
-                    var dump = base1.ConnectionModbus.FirstOrDefault();
+                    base1.ConnectionModbus.FirstOrDefault();
 
                 }
             }

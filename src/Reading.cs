@@ -234,7 +234,7 @@ namespace ChroneService
                 {
                     MainStatus status = python.GetStatus();
                     var status_str = status.ToString();
-                    LoggerTxt.WriteLog("Статус - " + status_str.ToString(), settings.Name);
+                    LoggerTxt.WriteLog("Статус - " + status_str, settings.Name);
                     // Character positions in the status text decide the outcome. result[0] is true
                     // whenever position 3 is '1'. result[1] is true only when position 18 is also
                     // '1' and position 8 is '0'. A string shorter than 19 characters throws here;
@@ -317,7 +317,7 @@ namespace ChroneService
                         }
                         catch
                         {
-                            valuesRead.Id = 0 + 1;
+                            valuesRead.Id = 1;
                         }
                     }
                     else
@@ -635,7 +635,7 @@ namespace ChroneService
                     // Number of poll attempts in one round, from the measuring interval and the
                     // step length. Example: TimeOutSleep 300000 and TimeOutStep 60000 give
                     // round(5) - 1 = 4 attempts.
-                    settings.CounterCycle = (int)Math.Round((double)settings.TimeOutSleep / (double)settings.TimeOutStep, 0) - 1;
+                    settings.CounterCycle = (int)Math.Round((double)settings.TimeOutSleep / settings.TimeOutStep, 0) - 1;
                 }
             }
             return settings;

@@ -49,7 +49,7 @@ namespace ChroneService
             {
                 lvl[3] = true; 
             }
-            LoggerTxt.WriteLog($"Max Qm = {max.ToString()}",name);
+            LoggerTxt.WriteLog($"Max Qm = {max}",name);
             LoggerTxt.WriteLog($"Сигнализация: Уставка 1 = {lvl[1]}, Уставка 2 = " +
                 $"{lvl[2]}, Доп.Уставка = {lvl[3]}", name);
             return lvl;
